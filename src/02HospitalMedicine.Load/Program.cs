@@ -3,7 +3,6 @@ using HosMed.Core;
 using System;
 using System.Windows.Forms;
 using PELBETOR.Common;
-using PELBETOR.Model.HOSCommon;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
@@ -479,7 +478,7 @@ namespace HospitalMedicine
 
             if (!ClsAppRunning.AlreadyRunning())
             {
-                PELBETOR.Common.ClsAppRun.setFORMATSYSTEM();
+                setSystem();
 
                 try
                 {
