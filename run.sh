@@ -1,5 +1,6 @@
 #!/bin/bash
-# Dựng HospitalMedicine thành bundle gốc trong out/ rồi khởi động; "bash run.sh test": dựng rồi chạy các test.
+# Dựng HospitalMedicine thành bundle gốc trong out/ rồi khởi động;
+# "bash run.sh start": khởi động out/ như đang có, không dựng lại; "bash run.sh test": dựng rồi chạy các test.
 set -e
 cd "$(dirname "$0")"
 
@@ -11,7 +12,7 @@ bundle() {
     cp "bin/build/${1##*/}"/{HosMed.Core.dll,DevExpress.StandIn.dll,HospitalMedicine.exe.config} "$1/"
 }
 
-bundle out
+[ "$1" = start ] || bundle out
 if [ "$1" = test ]; then
     bundle bin/next 2.26.1212.1
     dotnet build tests -c Release
