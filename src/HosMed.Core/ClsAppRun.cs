@@ -12,7 +12,7 @@ namespace PELBETOR.Common
     {
         #region Name and path PELBETOR file
         internal const string m_NameAppLibary = "appLibary";
-        internal const string mainLibary = "HosMed.Core.dll";
+        private const string mainLibary = "HosMed.Core.dll";
         private const string m_DOWLOADCOMPLETED = "pelbetor_log_auto_download_completed.dat";
 
         // biến dev jan cry
@@ -59,15 +59,21 @@ namespace PELBETOR.Common
         }
 
         /// <summary>
-        /// thư mục phiên bản đã tải xong có HosMed.Core.dll mới nhất trong dirApp, null khi không có
+        /// phiên bản HosMed.Core.dll mới nhất trong các thư mục phiên bản đã tải xong của dirApp, null khi không có
         /// </summary>
-        internal static string getMaxDirComplete(string dirApp)
+        /// <param name="dirApp"></param>
+        /// <param name="dirMax">thư mục của phiên bản đó</param>
+        internal static Version getMaxVersionComplete(string dirApp, out string dirMax)
         {
+            dirMax = null;
             if (!Directory.Exists(dirApp)) return null;
-            return Directory.GetDirectories(dirApp)
-                .Where(x => File.Exists(Path.Combine(x, m_DOWLOADCOMPLETED)) && getVersion(Path.Combine(x, mainLibary)) != null)
-                .OrderBy(x => getVersion(Path.Combine(x, mainLibary))).ThenBy(x => File.GetCreationTime(Path.Combine(x, mainLibary)))
+            var max = Directory.GetDirectories(dirApp).Where(x => File.Exists(Path.Combine(x, m_DOWLOADCOMPLETED)))
+                .Select(x => new { dir = x, version = getVersion(Path.Combine(x, mainLibary)) }).Where(x => x.version != null)
+                .OrderBy(x => x.version).ThenBy(x => File.GetCreationTime(Path.Combine(x.dir, mainLibary)))
                 .LastOrDefault();
+            if (max == null) return null;
+            dirMax = max.dir;
+            return max.version;
         }
         #endregion
 
@@ -122,8 +128,9 @@ namespace PELBETOR.Common
         /// <param name="restart"></param>
         public static void updateNewVersionWhenCloseApplication(string dirApp, int processID, bool restart)
         {
-            var dirMax = getMaxDirComplete(dirApp);
-            if (dirMax == null || getVersion(Path.Combine(dirMax, mainLibary)) <= Assembly.GetEntryAssembly().GetName().Version) return;
+            string dirMax;
+            var versionMax = getMaxVersionComplete(dirApp, out dirMax);
+            if (versionMax == null || versionMax <= Assembly.GetEntryAssembly().GetName().Version) return;
             var pathFileRun = Process.GetProcessById(processID).MainModule.FileName;
             var pathFileNew = Path.Combine(dirMax, Path.GetFileName(pathFileRun));
             if (!File.Exists(pathFileNew)) return;

@@ -40,8 +40,8 @@ namespace HosMed.Core
                 try
                 {
                     ClsAppRun.downloadOnDrive(dirApp, null);
-                    var dirMax = ClsAppRun.getMaxDirComplete(dirApp);
-                    var versionMax = dirMax == null ? null : ClsAppRun.getVersion(Path.Combine(dirMax, ClsAppRun.mainLibary));
+                    string dirMax;
+                    var versionMax = ClsAppRun.getMaxVersionComplete(dirApp, out dirMax);
                     if (!asked && versionMax > typeof(OnMain).Assembly.GetName().Version)
                     {
                         asked = true;
