@@ -1,3 +1,5 @@
+using PELBETOR.Common;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -32,6 +34,30 @@ namespace HosMed.Tests
                 Assert.False(Directory.Exists(Path.Combine(app.dirApp, "20261211_010000")));
             }
             Directory.Delete(drive, true);
+        }
+
+        [Fact]
+        public void closeKeepsExeWhenNewestIsRunningCore()
+        {
+            var dirApp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var dirVersion = Directory.CreateDirectory(Path.Combine(dirApp, "20261211_010000")).FullName;
+            File.Copy(typeof(ClsAppRun).Assembly.Location, Path.Combine(dirVersion, "HosMed.Core.dll"));
+            File.Create(Path.Combine(dirVersion, "pelbetor_log_auto_download_completed.dat")).Close();
+            File.WriteAllText(Path.Combine(dirVersion, "HosMedClose.exe"), "new");
+            // phiên bản mới nhất là HosMed.Core đang chạy; tiến trình đang chạy là bản sao của sleep dưới tên file chạy
+            var pathFileRun = Path.Combine(dirApp, "HosMedClose.exe");
+            File.Copy("/bin/sleep", pathFileRun);
+            var process = Process.Start(new ProcessStartInfo(pathFileRun, "30") { UseShellExecute = false });
+            try
+            {
+                ClsAppRun.updateNewVersionWhenCloseApplication(dirApp, process.Id, false);
+            }
+            finally
+            {
+                process.Kill();
+            }
+            Assert.False(File.Exists(pathFileRun + ".old"));
+            Directory.Delete(dirApp, true);
         }
     }
 }

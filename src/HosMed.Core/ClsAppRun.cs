@@ -4,7 +4,6 @@ using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 
 namespace PELBETOR.Common
 {
@@ -130,7 +129,7 @@ namespace PELBETOR.Common
         {
             string dirMax;
             var versionMax = getMaxVersionComplete(dirApp, out dirMax);
-            if (versionMax == null || versionMax <= Assembly.GetEntryAssembly().GetName().Version) return;
+            if (versionMax == null || versionMax <= typeof(ClsAppRun).Assembly.GetName().Version) return;
             var pathFileRun = Process.GetProcessById(processID).MainModule.FileName;
             var pathFileNew = Path.Combine(dirMax, Path.GetFileName(pathFileRun));
             if (!File.Exists(pathFileNew)) return;
