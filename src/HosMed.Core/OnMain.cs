@@ -31,8 +31,19 @@ namespace HosMed.Core
 
         private static void syncOnMain(string dirApp)
         {
-            FrmMainMedicine frmMain;
-            while ((frmMain = Application.OpenForms.OfType<FrmMainMedicine>().FirstOrDefault()) == null) Thread.Sleep(500);
+            // OpenForms đổi khi luồng giao diện mở, đóng form: đọc lỗi thì đợi rồi đọc lại
+            FrmMainMedicine frmMain = null;
+            while (frmMain == null)
+            {
+                try
+                {
+                    frmMain = Application.OpenForms.OfType<FrmMainMedicine>().FirstOrDefault();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                if (frmMain == null) Thread.Sleep(500);
+            }
             Thread.Sleep(m_FirstSync);
             var asked = false;
             while (true)
