@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 
 # $1: thư mục bundle, $2: phiên bản (trống là phiên bản của project)
 bundle() {
-    dotnet build src/02HospitalMedicine.Load -c Release -o "bin/build/${1##*/}" ${2:+-p:Version=$2}
+    dotnet build src/HospitalMedicine -c Release -o "bin/build/${1##*/}" ${2:+-p:Version=$2}
     rm -rf "$1" && mkdir -p "$1"
     mkbundle --simple --nodeps -o "$1/HospitalMedicine.exe" "bin/build/${1##*/}/HospitalMedicine.exe" --machine-config /etc/mono/4.5/machine.config --config /etc/mono/config
     cp "bin/build/${1##*/}"/{HosMed.Core.dll,DevExpress.StandIn.dll,HospitalMedicine.exe.config} "$1/"
