@@ -126,7 +126,7 @@ namespace HospitalMedicine
                 }
                 catch (Exception ex)
                 {
-                    var stackTrace = new StackFrame(); var method = stackTrace.GetMethod();
+                    var stackFrame = new StackFrame(); var method = stackFrame.GetMethod();
                     throw new Exception(
                         string.Format("Lỗi code [{0}]", string.Join(".", method.DeclaringType.FullName, method.Name)), ex);
                 }
@@ -391,7 +391,7 @@ namespace HospitalMedicine
             }
             catch (Exception ex)
             {
-                var stackTrace = new StackFrame(); var method = stackTrace.GetMethod();
+                var stackFrame = new StackFrame(); var method = stackFrame.GetMethod();
                 throw new Exception(
                     string.Format("Lỗi code [{0}]", string.Join(".", method.DeclaringType.FullName, method.Name)), ex);
             }
@@ -410,26 +410,26 @@ namespace HospitalMedicine
 
         private static void setSystem()
         {
-            int[] groupsises = new int[] { 3, 2, 2 };
+            int[] groupSizes = new int[] { 3, 2, 2 };
 
             CultureInfo culture = new CultureInfo("en-US");
-            DateTimeFormatInfo formatter = new DateTimeFormatInfo();
-            NumberFormatInfo formatter1 = new NumberFormatInfo();
+            DateTimeFormatInfo dateFormatter = new DateTimeFormatInfo();
+            NumberFormatInfo numberFormatter = new NumberFormatInfo();
 
-            formatter.DateSeparator = "/";
-            formatter.LongDatePattern = "dd/MMM/yyyy";
-            formatter.ShortDatePattern = "dd/MM/yyyy";
-            formatter.LongTimePattern = "hh:mm:ss tt";
-            formatter.ShortTimePattern = "hh:mm tt";
+            dateFormatter.DateSeparator = "/";
+            dateFormatter.LongDatePattern = "dd/MMM/yyyy";
+            dateFormatter.ShortDatePattern = "dd/MM/yyyy";
+            dateFormatter.LongTimePattern = "hh:mm:ss tt";
+            dateFormatter.ShortTimePattern = "hh:mm tt";
 
-            formatter1.CurrencyDecimalDigits = 3;
-            formatter1.CurrencyDecimalSeparator = ".";
-            formatter1.CurrencyGroupSizes = groupsises;
-            formatter1.CurrencyGroupSeparator = ",";
-            formatter1.PositiveInfinitySymbol = " ";
+            numberFormatter.CurrencyDecimalDigits = 3;
+            numberFormatter.CurrencyDecimalSeparator = ".";
+            numberFormatter.CurrencyGroupSizes = groupSizes;
+            numberFormatter.CurrencyGroupSeparator = ",";
+            numberFormatter.PositiveInfinitySymbol = " ";
 
-            culture.DateTimeFormat = formatter;
-            culture.NumberFormat = formatter1;
+            culture.DateTimeFormat = dateFormatter;
+            culture.NumberFormat = numberFormatter;
 
             Application.CurrentCulture = culture;
 
