@@ -275,7 +275,7 @@ namespace HospitalMedicine
             List<string> lstPath = null;
             if (filePaths != null && filePaths.Count > 0)
             {
-                lstPath = filePaths.Where(x => lstExtension.Contains(Path.GetExtension(x.ToLower()))).Select(x => x).ToList();
+                lstPath = filePaths.Where(x => lstExtension.Contains(Path.GetExtension(x.ToLower()))).ToList();
             }
 
             // tiến hành copy các file vào thư mục phiên bản
@@ -283,7 +283,6 @@ namespace HospitalMedicine
             {
                 var pathBinPELBETOR2 = Path.Combine(BinPELBETORApp, namedir);
                 if (!Directory.Exists(pathBinPELBETOR2)) Directory.CreateDirectory(pathBinPELBETOR2);
-                var dirPublicLibary = Path.Combine(BinPELBETOR, m_NamePublicLibary);
                 foreach (var pathLibary in lstPath)
                 {
                     if (pathLibary != pathFileRun)
@@ -404,8 +403,7 @@ namespace HospitalMedicine
         /// <returns></returns>
         private static bool checkFileInDevJanCry(string pathFile)
         {
-            var test = m_DevJanCry.Where(x => Path.GetFileName(pathFile).StartsWith(x));
-            return test.Any();
+            return m_DevJanCry.Any(x => Path.GetFileName(pathFile).StartsWith(x));
         }
 
         private static void setSystem()
