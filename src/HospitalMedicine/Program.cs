@@ -319,7 +319,7 @@ namespace HospitalMedicine
                             catch
                             {
                                 var oldFiles = Directory.GetFiles(item, "*.*", SearchOption.AllDirectories);
-                                if (oldDirs != null && oldDirs.Length > 0)
+                                if (oldFiles != null && oldFiles.Length > 0)
                                 {
                                     foreach (var filepath in oldFiles)
                                     {
